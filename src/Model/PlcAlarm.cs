@@ -116,7 +116,7 @@ public class PlcAlarm : PlcObject
     /// <summary>
     /// This call passes AlarmNum without subtracting one, unlike the alarm getters and setters.
     /// </summary>
-    public bool IsEnabled => System.Convert.ToBoolean(PlcEngine.plcDllInputActive(AlarmNum, 0, (int)InputFunctions.ALARM));
+    public bool IsEnabled => System.Convert.ToBoolean(PlcEngine.plcDllInputActive(AlarmNum, 0, (int)plcInputTypes.alarmEnable));
 
     /// <summary>
     /// PendingHour values map from "*" (default value) --> 0, "0" --> 1, "1" --> 2, "2" --> 3, etc...

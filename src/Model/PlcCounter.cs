@@ -129,9 +129,9 @@ public class PlcCounter : PlcObject
     public PlcCounter(int counterNum)
     {
         CounterNum = counterNum + 1;
-        // The constructor writes COUNTER_EVENT into the engine, which overwrites whatever type the
+        // The constructor writes ctu into the engine, which overwrites whatever type the
         // engine already held for this counter.
-        CounterTypeNumeric = (int)PlcConstants.CounterType.COUNTER_EVENT;
+        CounterTypeNumeric = (int)PlcConstants.plcCounterTypes.ctu;
         AvailableCounterTypes = [];
         // Only type key 0 is listed, so the list of available types has exactly one entry.
         for (int i = 0; i < 1; i++)

@@ -39,7 +39,7 @@ public class PlcMacro : PlcObject
     /// <summary>
     /// MacroNum is passed here as the 1-based value, without subtracting one.
     /// </summary>
-    public bool MacroDone => System.Convert.ToBoolean(PlcEngine.plcDllInputActive(MacroNum, 0, (int)PlcConstants.InputFunctions.MACRO));
+    public bool MacroDone => System.Convert.ToBoolean(PlcEngine.plcDllInputActive(MacroNum, 0, (int)PlcConstants.plcInputTypes.macroDone));
 
     public override void updateRuntimeData()
     {

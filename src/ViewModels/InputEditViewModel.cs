@@ -19,7 +19,11 @@ namespace PLCSim.ViewModels
         public ICommand discardChangesCommand { get; set; }
         public ICommand deleteInputCommand { get; set; }
 
-        public bool pendingInputInv { get; set; }
+        public bool pendingInputInv
+        {
+            get { return input.PendingInputInv; }
+            set { input.PendingInputInv = value; }
+        }
 
         private PlcObject _NextInputObj;
         public PlcObject NextInputObj
@@ -108,6 +112,7 @@ namespace PLCSim.ViewModels
 
         private void discardChanges()
         {
+            input.discardPendingChanges();
             NextInputObj?.discardPendingChanges();
             closeWindow();
         }

@@ -211,12 +211,12 @@ namespace PLCSim.ViewModels
             pasteRungCommand = new RelayCommand(o => model.pasteRung(o));
             deleteRungCommand = new RelayCommand(o => model.deleteRung(o));
             clearRungCommand = new RelayCommand(o => model.clearRung(o));
-            newEmptyRungCommand = new RelayCommand(o => model.insertNewRung(o, (int)PLCSim.Utils.PlcConstants.RungType.EMPTY));
-            newMainRungCommand = new RelayCommand(o => model.insertNewRung(o, (int)PLCSim.Utils.PlcConstants.RungType.MAIN));
-            newBranchRungCommand = new RelayCommand(o => model.insertNewRung(o, (int)PLCSim.Utils.PlcConstants.RungType.BRANCH));
-            switchRungTypeEmptyCommand = new RelayCommand(o => model.switchRungType(o, (int)PLCSim.Utils.PlcConstants.RungType.EMPTY));
-            switchRungTypeMainCommand = new RelayCommand(o => model.switchRungType(o, (int)PLCSim.Utils.PlcConstants.RungType.MAIN));
-            switchRungTypeBranchCommand = new RelayCommand(o => model.switchRungType(o, (int)PLCSim.Utils.PlcConstants.RungType.BRANCH));
+            newEmptyRungCommand = new RelayCommand(o => model.insertNewRung(o, (int)PLCSim.Utils.PlcConstants.plcRungTypes.unused));
+            newMainRungCommand = new RelayCommand(o => model.insertNewRung(o, (int)PLCSim.Utils.PlcConstants.plcRungTypes.main));
+            newBranchRungCommand = new RelayCommand(o => model.insertNewRung(o, (int)PLCSim.Utils.PlcConstants.plcRungTypes.branch));
+            switchRungTypeEmptyCommand = new RelayCommand(o => model.switchRungType(o, (int)PLCSim.Utils.PlcConstants.plcRungTypes.unused));
+            switchRungTypeMainCommand = new RelayCommand(o => model.switchRungType(o, (int)PLCSim.Utils.PlcConstants.plcRungTypes.main));
+            switchRungTypeBranchCommand = new RelayCommand(o => model.switchRungType(o, (int)PLCSim.Utils.PlcConstants.plcRungTypes.branch));
 
             runCommand = new RelayCommand(o => model.plcRun());
             stopCommand = new RelayCommand(o => model.plcStop());

@@ -104,7 +104,7 @@ namespace PLCSim.ViewModels
             ActionManager.Instance.pushNewActionToUndoStack();
             // Checking if this is an edit to an empty rung in the middle of a macro
             // If so, pre-load the new rung to be the same as the previous rung (macro continuation)
-            if ((output.parentRung.RungTypeNumeric == 0) && (output.PendingOutput != "-") && (output.parentRung.rungNum > 0) && (model.plcRungs[output.parentRung.rungNum - 1].RungTypeNumeric == (int)PlcConstants.RungType.MAIN))
+            if ((output.parentRung.RungTypeNumeric == 0) && (output.PendingOutput != "-") && (output.parentRung.rungNum > 0) && (model.plcRungs[output.parentRung.rungNum - 1].RungTypeNumeric == (int)PlcConstants.plcRungTypes.main))
             {
                 //Loop through and copy the last rungs inputs into the current emptuy rugn
                 for (int pendingInputCounter = 0; pendingInputCounter < 3; pendingInputCounter++)
@@ -115,7 +115,7 @@ namespace PLCSim.ViewModels
                 }
             }
             // Any saved output turns the rung into a MAIN rung, whatever type it had before.
-            output.parentRung.RungTypeNumeric = (int)PlcConstants.RungType.MAIN;
+            output.parentRung.RungTypeNumeric = (int)PlcConstants.plcRungTypes.main;
 
             // Overwrite the output logic
             output.pushPendingChanges();
@@ -159,16 +159,16 @@ namespace PLCSim.ViewModels
             switch (output.PendingOutputTypeNumeric)
             {
 
-                case (int)PlcConstants.OutputType.OUT_TYPE_TIMER:
+                case (int)PlcConstants.plcOutputTypes.timer:
                     NextOutputObj = model.plcTimers[int.Parse(PendingOutput) - 1];
                     break;
-                case (int)PlcConstants.OutputType.OUT_TYPE_COUNTER:
+                case (int)PlcConstants.plcOutputTypes.counter:
                     NextOutputObj = model.plcCounters[int.Parse(PendingOutput) - 1];
                     break;
-                case (int)PlcConstants.OutputType.OUT_TYPE_MACRO:
+                case (int)PlcConstants.plcOutputTypes.macro:
                     NextOutputObj = model.plcMacros[int.Parse(PendingOutput) - 1];
                     break;
-                case (int)PlcConstants.OutputType.OUT_TYPE_ANALOG_OUTPUT:
+                case (int)PlcConstants.plcOutputTypes.analogOut:
                     NextOutputObj = model.plcAnalogOutputs[int.Parse(PendingOutput) - 1];
                     break;
 
