@@ -61,6 +61,15 @@ namespace PLCSim
             ((TextBox)sender).SelectAll();
         }
 
+        /// <summary>
+        /// The rung's type picker has already set the new type through its binding; this refreshes
+        /// the program after the change, with the rung as the command parameter.
+        /// </summary>
+        private void RungTypeDropDownClosed(object sender, EventArgs e)
+        {
+            ((MainViewModel)DataContext).plcRungTypeCommand.Execute(((FrameworkElement)sender).DataContext);
+        }
+
         public void ScrollToRung(int rungIndex)
         {
             // The container is null when that rung has not been generated, for example under
