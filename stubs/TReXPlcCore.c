@@ -514,12 +514,29 @@ static int loadItem(const char *line)
     return 0;
 }
 
-/* One line per item not at its defaults (rungs: type != unused); whole lines, within maxSize. */
+/* The stand-in's own command: returns every configuration item (the items SAVE writes) to its
+ * defaults and leaves the runtime state (inputs, ADC values, clock, timer values) as it is. */
+#define CLEAR_LINE "*CLEAR\n"
+
+static void clearConfiguration(void)
+{
+    int defaults[MAX_FIELDS] = { 0 };
+    for (size_t k = 0; k < ITEM_KINDS; k++)
+        for (int i = 0; i < itemKinds[k].count; i++)
+            syncItem(itemKinds[k].prefix, i, defaults, 1);
+}
+
+/* CLEAR_LINE first, so that replaying the text leaves exactly what it holds, then one line per
+ * item not at its defaults (rungs: type != unused); whole lines, within maxSize. */
 static void save(byte *out, int maxSize)
 {
-    int pos = 0;
+    int pos = 0, clearLen = (int)strlen(CLEAR_LINE);
     if (!out || maxSize < 0)
         return;
+    if (clearLen > maxSize)
+        goto done;
+    memcpy(out, CLEAR_LINE, (size_t)clearLen);
+    pos = clearLen;
     for (size_t k = 0; k < ITEM_KINDS; k++) {
         const ItemKind *kind = &itemKinds[k];
         for (int i = 0; i < kind->count; i++) {
@@ -562,6 +579,10 @@ EXPORT int plcDllConfigCmdProcess(byte *cmd, byte *out, int maxSize)
 
     if (strcmp(line, "*SAVE") == 0) {
         save(out, maxSize);
+        return 0;
+    }
+    if (strcmp(line, "*CLEAR") == 0) {
+        clearConfiguration();
         return 0;
     }
     return loadItem(line);

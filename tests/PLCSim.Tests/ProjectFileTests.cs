@@ -150,6 +150,24 @@ public class ProjectFileTests : ModelTestBase
     }
 
     [Fact]
+    public void AnImportedConfigurationReplacesTheOneInTheEngine()
+    {
+        setInput(0, 0, "Digital Input", 7);
+        setOutput(0, "Work Bit", 2);
+        string path = Path.Combine(folder, "plant.cnfg");
+        model.exportPlcConfigFile(path);
+        model.newPlcProject();
+        setInput(20, 0, "Digital Input", 9);
+        setOutput(20, "Digital Output", 8);
+
+        model.loadPlcConfigFile(path);
+
+        Assert.Equal(7, model.plcRungs[0].inputs[0].Input);
+        Assert.Equal((int)plcRungTypes.unused, model.plcRungs[20].RungTypeNumeric);
+        Assert.Equal(0, model.plcRungs[20].output.Output);
+    }
+
+    [Fact]
     public void ExportedMacrosImportBack()
     {
         buildProject();
