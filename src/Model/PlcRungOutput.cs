@@ -74,6 +74,7 @@ namespace PLCSim.Model
                 {
                     _OutputReference = value;
                     updateProperty("OutputReference");
+                    updateProperty("Annotation");
                 }
             }
         }

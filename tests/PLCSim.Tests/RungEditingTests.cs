@@ -203,4 +203,18 @@ public class RungEditingTests : ModelTestBase
         Assert.True(model.plcRungs[1].inputs[2].InputRungBitmap.Right);
         Assert.False(model.plcRungs[2].inputs[0].InputRungBitmap.Left);
     }
+
+    [Fact]
+    public void TheOutputsAnnotationBoxIsToldOfTheObjectTheOutputNames()
+    {
+        PlcRungOutput output = model.plcRungs[3].output;
+        List<string> announced = new();
+        output.PropertyChanged += (sender, e) => announced.Add(e.PropertyName);
+
+        setOutput(3, "Work Bit", 6);
+        output.Annotation.AnnotationString = "pump on";
+
+        Assert.Contains("Annotation", announced);
+        Assert.Equal("pump on", model.plcWorkBits[5].Annotations[output.AnnotationIndex].AnnotationString);
+    }
 }
