@@ -124,7 +124,7 @@ public class ProjectFileTests : ModelTestBase
     }
 
     [Fact]
-    public void AnExportedConfigurationImportsBackAsOneUndoStep()
+    public void AnImportedConfigurationReplacesTheOneInTheEngineAsOneUndoStep()
     {
         setInput(0, 0, "Comparator", 3, "Remote 1");
         setOutput(0, "Analog Output", 2);
@@ -134,8 +134,12 @@ public class ProjectFileTests : ModelTestBase
 
         model.exportPlcConfigFile(path);
         model.newPlcProject();
+        model.plcRungs[20].RungTypeNumeric = (int)plcRungTypes.main;
+        model.plcRungs[20].output.Output = 8;
         model.loadPlcConfigFile(path);
 
+        Assert.Equal((int)plcRungTypes.unused, model.plcRungs[20].RungTypeNumeric);
+        Assert.Equal(0, model.plcRungs[20].output.Output);
         Assert.Equal((int)plcInputTypes.grt, model.plcRungs[0].inputs[0].InputTypeNumeric);
         Assert.Equal(1, model.plcRungs[0].inputs[0].InputSlaveNumeric);
         Assert.Equal(700, model.plcComparators[2].ComparatorValue);
@@ -147,24 +151,6 @@ public class ProjectFileTests : ModelTestBase
         ActionManager.Instance.undoAction();
         Assert.Equal((int)plcRungTypes.unused, model.plcRungs[0].RungTypeNumeric);
         Assert.Equal(0, model.plcComparators[2].ComparatorValue);
-    }
-
-    [Fact]
-    public void AnImportedConfigurationReplacesTheOneInTheEngine()
-    {
-        setInput(0, 0, "Digital Input", 7);
-        setOutput(0, "Work Bit", 2);
-        string path = Path.Combine(folder, "plant.cnfg");
-        model.exportPlcConfigFile(path);
-        model.newPlcProject();
-        setInput(20, 0, "Digital Input", 9);
-        setOutput(20, "Digital Output", 8);
-
-        model.loadPlcConfigFile(path);
-
-        Assert.Equal(7, model.plcRungs[0].inputs[0].Input);
-        Assert.Equal((int)plcRungTypes.unused, model.plcRungs[20].RungTypeNumeric);
-        Assert.Equal(0, model.plcRungs[20].output.Output);
     }
 
     [Fact]
