@@ -209,14 +209,19 @@ namespace PLCSim.Model
 
         /// <summary>
         /// Loads a project into the engine and the model without recording undo steps, and starts
-        /// a new undo history.
+        /// a new undo history. A project that fails to load puts the previous one back.
         /// </summary>
         private void openProject(string projectXml, string fileName)
         {
             ActionManager.Instance.disableActionSaveStates = true;
-            ConfigurationManager.loadProjectConfiguration(this, projectXml);
+            string previousProject = ConfigurationManager.getProjectConfigurationString(this);
+            bool loaded = ConfigurationManager.loadProjectConfiguration(this, projectXml);
+            if (!loaded)
+                ConfigurationManager.loadProjectConfiguration(this, previousProject);
             reloadPlcProgram();
             ActionManager.Instance.disableActionSaveStates = false;
+            if (!loaded)
+                return;
             resetUndoHistory();
             CurrentFileName = fileName;
             PendingChanges = false;

@@ -17,18 +17,17 @@ namespace PLCSim.Utils
 
         /// <summary>
         /// Restores a project saved by getProjectConfigurationString. Any failure, such as a
-        /// missing element, a non-numeric Index or an index beyond a collection, is swallowed by
-        /// the empty catch, so every section applied before the failing one stays applied and the
-        /// rest are silently skipped.
+        /// missing element, a non-numeric Index or an index beyond a collection, stops the load,
+        /// is reported through the model's errorMessageString and returns false; the sections
+        /// applied before the failing one stay applied.
         /// </summary>
-        public static void loadProjectConfiguration(PlcModel model, string source)
+        public static bool loadProjectConfiguration(PlcModel model, string source)
         {
             try
             {
                 XElement root;
                 XElement? xelement;
-                // Throws on malformed XML, which the catch swallows, so nothing at all is loaded
-                // in that case.
+                // Throws on malformed XML, so nothing at all is loaded in that case.
                 var xe = XElement.Parse(source);
 
                 // The configuration commands are sent before any notes are applied, so the engine
@@ -148,16 +147,15 @@ namespace PLCSim.Utils
                     }
                 }
 
-                // Simulated units are matched by their position in the file, not by their Index
-                // attribute, which holds the SlaveNum. The saver skips units with a UseCount of
-                // zero, so positions line up with model.simulatedUnits only when no earlier unit
-                // was skipped.
+                // Simulated units are matched by their Index attribute, which holds the SlaveNum,
+                // since the saver skips units with a UseCount of zero.
                 if (xe.Element("SimulatedUnits") != null)
                 {
                     var simUnitsList = xe.Element("SimulatedUnits")!.Elements().ToList();
                     for (var i = 0; i < simUnitsList.Count; i++)
                     {
                         var simUnitRoot = simUnitsList[i];
+                        var slaveNum = int.Parse(simUnitRoot.Attribute("Index")!.Value);
 
                         // Each SimulatedUnit must contain both DigitalInputs and DigitalOutputs,
                         // which the saver always writes, even when they are empty.
@@ -166,7 +164,7 @@ namespace PLCSim.Utils
                         {
                             root = digitalInputList.ElementAt(j);
                             var index = int.Parse(root.Attribute("Index")!.Value);
-                            assignAnnotationStringsFromXML(root, model.simulatedUnits[i].DigitalInputs[index]);
+                            assignAnnotationStringsFromXML(root, model.simulatedUnits[slaveNum].DigitalInputs[index]);
                         }
 
                         var digitalOutputList = simUnitRoot.Element("DigitalOutputs")!.Elements();
@@ -174,7 +172,7 @@ namespace PLCSim.Utils
                         {
                             root = digitalOutputList.ElementAt(j);
                             var index = int.Parse(root.Attribute("Index")!.Value);
-                            assignAnnotationStringsFromXML(root, model.simulatedUnits[i].DigitalOutputs[index]);
+                            assignAnnotationStringsFromXML(root, model.simulatedUnits[slaveNum].DigitalOutputs[index]);
                         }
                     }
                 }
@@ -192,9 +190,12 @@ namespace PLCSim.Utils
                         model.plcRungs[index].RungComment = root.Value;
                     }
                 }
+                return true;
             }
-            catch 
+            catch (Exception e)
             {
+                model.errorMessageString = $"The project could not be loaded: {e.Message}";
+                return false;
             }
         }
 
@@ -468,8 +469,7 @@ namespace PLCSim.Utils
                         }
                     }
 
-                    // The unit's Index attribute is its SlaveNum, but the loader ignores it and
-                    // relies on element order instead.
+                    // The unit's Index attribute is its SlaveNum, which the loader matches it by.
                     simulatedUnits.Add(new XElement("SimulatedUnit", new XAttribute("Index", simUnit.SlaveNum),
                                                     new XElement("DigitalInputs", digitalInputs),
                                                     new XElement("DigitalOutputs", digitalOutputs)));

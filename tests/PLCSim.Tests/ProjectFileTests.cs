@@ -95,6 +95,7 @@ public class ProjectFileTests : ModelTestBase
         buildProject();
         model.plcTimers[6].PendingTimerValue = 25;
         setOutput(9, "Timer", 7, settings: model.plcTimers[6]);
+        setInput(9, 0, "Digital Input", 6, "Remote 2").Annotation.AnnotationString = "remote valve";
         Assert.True(model.PendingChanges);
         string path = Path.Combine(folder, "pump.plcproj");
 
@@ -106,21 +107,33 @@ public class ProjectFileTests : ModelTestBase
         assertProjectBuilt();
         Assert.Equal(25, model.plcTimers[6].TimerValue);
         Assert.Equal(25, model.plcTimers[6].PendingTimerValue);
+        Assert.Equal("remote valve", model.simulatedUnits[2].DigitalInputs[5].Annotations[0].AnnotationString);
+        Assert.Equal("", model.simulatedUnits[1].DigitalInputs[5].Annotations[0].AnnotationString);
         Assert.Equal(path, model.CurrentFileName);
         Assert.False(model.PendingChanges);
         Assert.Equal(0, ActionManager.Instance.undoStack.Count);
     }
 
     [Fact]
-    public void AMalformedProjectFileIsToleratedAndChangesNothing()
+    public void AProjectFileThatFailsToLoadIsReportedAndChangesNothing()
     {
         buildProject();
+        string saved = Path.Combine(folder, "pump.plcproj");
+        model.plcSaveProject(saved);
         string path = Path.Combine(folder, "broken.plcproj");
-        File.WriteAllText(path, "<PLCProj><PLCConfig>R0=1");
 
-        model.loadPlcProjectFile(path);
+        foreach (string text in new[] { "<PLCProj><PLCConfig>R0=1",
+                                        "<PLCProj><PLCConfig /><Timers><Timer Index=\"99\" /></Timers></PLCProj>" })
+        {
+            File.WriteAllText(path, text);
+            model.errorMessageString = null;
 
-        assertProjectBuilt();
+            model.loadPlcProjectFile(path);
+
+            assertProjectBuilt();
+            Assert.NotNull(model.errorMessageString);
+            Assert.Equal(saved, model.CurrentFileName);
+        }
     }
 
     [Fact]
