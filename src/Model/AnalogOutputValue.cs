@@ -208,7 +208,7 @@ namespace PLCSim.Model
             updateProperty("InputMode");
             updateProperty("InputSourceString");
             updateProperty("InputValue");
-            updateProperty("OutputModeString");
+            updateProperty("InputSlaveString");
             updateProperty("OutputSlaveString");
         }
 

@@ -53,7 +53,8 @@ namespace PLCSim.Model
 
             set
             {
-                InputReference.Annotations[AnnotationIndex] = value;
+                if (InputReference != null)
+                    InputReference.Annotations[AnnotationIndex] = value;
                 updateProperty("Annotation");
                 updateProperty("StringRepresentation");
             }

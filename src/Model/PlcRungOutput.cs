@@ -53,9 +53,8 @@ namespace PLCSim.Model
 
             set
             {
-                // Throws when OutputReference is null, although the getter falls back to an empty
-                // annotation.
-                OutputReference.Annotations[AnnotationIndex] = value;
+                if (OutputReference != null)
+                    OutputReference.Annotations[AnnotationIndex] = value;
                 updateProperty("Annotation");        // For updating screen
                 updateProperty("StringRepresentation");     // For updating ladder editor
             }
@@ -123,9 +122,8 @@ namespace PLCSim.Model
             for (int i = 1; i <= maxOutNum; i++)
                 availableOutputNums.Add(i.ToString());
 
-            // Selects the second entry, so any pending type with fewer than two outputs throws
-            // here, including an unknown type, which maps to 0.
-            PendingOutput = availableOutputNums[1];
+            // Selects the first entry, or none when the list is empty.
+            PendingOutput = availableOutputNums.FirstOrDefault();
         }
 
 

@@ -75,18 +75,16 @@ namespace PLCSim.View
                 }
             }
 
-            // The pattern matches a single character class, which includes the comma as well as
-            // digits and "*".
-            if (checkRegex(e.Text, "[0-9,*]"))  // if user enters a digit or wildcard
+            if (checkRegex(e.Text, hasWildCard ? "[0-9*]" : "[0-9]"))  // if user enters a digit or wildcard
             {
                 // The "*" or "00" placeholder is cleared so the first typed character replaces it.
                 if (((TextBox)sender).Text == "*" || ((TextBox)sender).Text == "00")
                 {
                     ((TextBox)sender).Text = "";
                 }
-                // A "*", or the first character in an empty box, is accepted without a range
-                // check; later digits are checked against maxVal.
-                if (e.Text != "*" && ((TextBox)sender).Text.Length > 0)
+                // The first character in an empty box is accepted without a range check; later
+                // characters are checked against maxVal, which a "*" never passes.
+                if (((TextBox)sender).Text.Length > 0)
                 {
                     e.Handled = !inputTextInRange(((TextBox)sender).Text + e.Text, 0, maxVal);
                 }

@@ -75,9 +75,8 @@ namespace PLCSim.View
                 textBox.Select(textBox.Text.Length,0);
             }
 
-            // This overwrites the earlier non-digit result, so a non-digit is rejected only
-            // because Int32.Parse fails on it.
-            e.Handled = !inputTextInRange(((TextBox)sender).Text + e.Text, minVal, maxVal);
+            // A non-digit stays rejected; a digit is rejected when the value leaves the range.
+            e.Handled = e.Handled || !inputTextInRange(((TextBox)sender).Text + e.Text, minVal, maxVal);
             if (e.Handled)
                 textBox.Text = oldValue;
         }

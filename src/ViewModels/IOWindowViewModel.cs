@@ -67,12 +67,12 @@ namespace PLCSim.ViewModels
                 open();
         }
         /// <summary>
-        /// A new window is created when the current one is inactive, because a window that was
+        /// A new window is created when the current one is not loaded, because a window that was
         /// closed rather than hidden cannot be shown again.
         /// </summary>
         private void open()
         {
-            if (!localIOWindow.IsActive)
+            if (!localIOWindow.IsLoaded)
             {
                 localIOWindow = new LocalIOWindow()
                 {

@@ -301,7 +301,7 @@ namespace PLCSim.ViewModels
         {
             // UseShellExecute is required to open a URL in the default browser under .NET 6;
             // without it Start treats the URL as an executable.
-            Process p = new();
+            using Process p = new();
             p.StartInfo = new ProcessStartInfo()
             {
                 UseShellExecute = true,
