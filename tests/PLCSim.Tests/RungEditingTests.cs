@@ -50,6 +50,7 @@ public class RungEditingTests : ModelTestBase
         Assert.Equal(4, output.OutputSlaveNumeric);
 
         output.PendingOutputType = "Counter";
+        Assert.Equal("1", output.PendingOutput);
         output.PendingOutput = "9";
         output.discardPendingChanges();
 
